@@ -12,12 +12,12 @@ passed=0; failed=0
 run() { PATH="$PWD/stubs:$PATH" LD_PRELOAD="$PWD/stubs/libkernel32.so" timeout 60 mono src/bin/Debug/net48/Program.exe "$@"; }
 # the message as the browser extension sends it: a 4-byte little-endian length, then the UTF-8 JSON
 message() { perl -e 'print pack("V", length $ARGV[0]), $ARGV[0]' "$1"; }
-# runs the exe in the background, waits for a window named $1 and answers it with Return;
+# runs the exe in the background, waits for its message box's OK button and answers it with Return;
 # prints whether it appeared, the exit code and what the program printed
 answered() {
-    local name=$1 id; shift
+    local id
     run "$@" > "$tmp/out" 2> /dev/null < /dev/null & local pid=$!
-    id=$(timeout 30 xdotool search --sync --onlyvisible --name "$name" | head -1)
+    id=$(timeout 30 xdotool search --sync --onlyvisible --name '^OK$' | head -1)
     [ -n "$id" ] && xdotool windowfocus --sync "$id" key Return
     wait $pid; echo "window:${id:+yes} rc:$? $(cat "$tmp/out")"
 }
@@ -38,10 +38,10 @@ check "browser extension: notepad opens the file from standard input" \
     "$(message "{\"FilePath\": \"$file\", \"Editor\": \"notepad\"}" | run chrome-extension://test/)" "notepad [$file]"
 
 check "missing target: message box, no editor" \
-    "$(answered '^OK$' "{\"FilePath\": \"$tmp/none.txt\", \"Editor\": \"EditPlus\"}")" "window:yes rc:0 "
+    "$(answered "{\"FilePath\": \"$tmp/none.txt\", \"Editor\": \"EditPlus\"}")" "window:yes rc:0 "
 
 check "unreadable message: error box, no editor" \
-    "$(answered '^OK$' "{\"FilePath\": \"$file\", \"Editor\"")" "window:yes rc:0 "
+    "$(answered "{\"FilePath\": \"$file\", \"Editor\"")" "window:yes rc:0 "
 
 echo "$passed passed, $failed failed"
 [ "$failed" -eq 0 ]
