@@ -43,7 +43,11 @@ namespace Telescape
                 string editor = getEditorFromIni(inputStr, param);
                 if (File.Exists(param.FilePath))
                 {
-                    if (param.Editor.ToLower() == "editplus")
+                    if (editor == "")
+                    {
+                        MessageBox.Show("来自Telescape的错误提示\n\n    找不到编辑器：" + param.Editor);
+                    }
+                    else if (param.Editor.ToLower() == "editplus")
                     {
                         System.Diagnostics.Process.Start(editor, "-e \"" + param.FilePath + "\"");
                     }
@@ -71,8 +75,8 @@ namespace Telescape
 
         private static string getEditorFromIni(string _inputStr, ClientParam _cp)
         {
-            StringBuilder sb = new StringBuilder();
-            int len = GetPrivateProfileString("Editor", _cp.Editor.ToLower(),"", sb, 1000, Application.StartupPath + "\\config.ini");
+            StringBuilder sb = new StringBuilder(1000);
+            int len = GetPrivateProfileString("Editor", (_cp.Editor ?? "").ToLower(),"", sb, 1000, Application.StartupPath + "\\config.ini");
             return sb.ToString();
         }
 

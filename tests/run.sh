@@ -9,7 +9,7 @@ tmp=$(mktemp -d); trap 'rm -rf "$tmp"' EXIT
 file="$tmp/a file.txt"; echo text > "$file"
 passed=0; failed=0
 
-run() { PATH="$PWD/stubs:$PATH" LD_PRELOAD="$PWD/stubs/libkernel32.so" timeout 60 mono src/bin/Debug/net48/Program.exe "$@"; }
+run() { PATH="$PWD/stubs:$PATH" LD_PRELOAD="$PWD/stubs/libkernel32.so" timeout 60 mono "${exe:-src/bin/Debug/net48/Program.exe}" "$@"; }
 # the message as the browser extension sends it: a 4-byte little-endian length, then the UTF-8 JSON
 message() { perl -e 'print pack("V", length $ARGV[0]), $ARGV[0]' "$1"; }
 # runs the exe in the background, waits for its message box's OK button and answers it with Return;
@@ -34,11 +34,21 @@ kill $pid
 check "command line: EditPlus opens the file with -e" \
     "$(run "{\"FilePath\": \"$file\", \"Editor\": \"EditPlus\"}")" "editplus [-e] [$file]"
 
+# a copy of the exe whose config.ini names the editor by a full path, longer than 16 characters
+cp -r src/bin/Debug/net48 "$tmp/bin"; printf '[Editor]\r\neditplus=%s\r\n' "$PWD/stubs/editplus" > "$tmp/bin/config.ini"
+check "command line: EditPlus found by a long path in config.ini" \
+    "$(exe="$tmp/bin/Program.exe" run "{\"FilePath\": \"$file\", \"Editor\": \"EditPlus\"}")" "editplus [-e] [$file]"
+
 check "browser extension: notepad opens the file from standard input" \
     "$(message "{\"FilePath\": \"$file\", \"Editor\": \"notepad\"}" | run chrome-extension://test/)" "notepad [$file]"
 
 check "missing target: message box, no editor" \
     "$(answered "{\"FilePath\": \"$tmp/none.txt\", \"Editor\": \"EditPlus\"}")" "window:yes rc:0 "
+
+check "editor not in config.ini: message box, no editor" \
+    "$(answered "{\"FilePath\": \"$file\", \"Editor\": \"vim\"}")" "window:yes rc:0 "
+check "no editor in the message: message box, no editor" \
+    "$(answered "{\"FilePath\": \"$file\"}")" "window:yes rc:0 "
 
 check "unreadable message: error box, no editor" \
     "$(answered "{\"FilePath\": \"$file\", \"Editor\"")" "window:yes rc:0 "
