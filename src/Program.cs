@@ -34,6 +34,8 @@ namespace Telescape
                 }
                 else{
                     inputStr = getInputStr();
+                    if (inputStr == null)
+                        return;
                     errMsg = "来自Chrome扩展\n\nargs:" + s + "\n\n通过Console.OpenStandardInput解析得到的：" + inputStr;
                 }
                 ClientParam param = FromJson(inputStr) as ClientParam;
@@ -117,7 +119,7 @@ namespace Telescape
             {
                 string msg = "错误：" + ex.GetType().ToString() + "\n" + ex.StackTrace + "\n\n" + ex.Message.ToString();
                 MessageBox.Show(msg);
-                return msg;
+                return null;
             }
         }
     }
