@@ -51,16 +51,16 @@ namespace Telescape
                     }
                     else if (param.Editor.ToLower() == "editplus")
                     {
-                        System.Diagnostics.Process.Start(editor, "-e \"" + param.FilePath + "\"");
+                        Process.Start(editor, "-e \"" + param.FilePath + "\"");
                     }
                     else
                     {
-                        System.Diagnostics.Process.Start(editor, "\"" + param.FilePath + "\"");
+                        Process.Start(editor, "\"" + param.FilePath + "\"");
                     }
                 }
                 else if (Directory.Exists(param.FilePath))
                 {
-                    System.Diagnostics.Process.Start("\"" + param.FilePath + "\"");
+                    Process.Start("\"" + param.FilePath + "\"");
                 }
                 else
                 {
@@ -102,7 +102,7 @@ namespace Telescape
         {
             try
             {
-                System.IO.Stream stm = Console.OpenStandardInput();
+                Stream stm = Console.OpenStandardInput();
                 int value = 0;
                 byte[] bs = new byte[4];
                 stm.Read(bs, 0, 4);
