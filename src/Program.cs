@@ -78,7 +78,7 @@ namespace Telescape
         private static string getEditorFromIni(string _inputStr, ClientParam _cp)
         {
             StringBuilder sb = new StringBuilder(1000);
-            int len = GetPrivateProfileString("Editor", (_cp.Editor ?? "").ToLower(),"", sb, 1000, Application.StartupPath + "\\config.ini");
+            GetPrivateProfileString("Editor", (_cp.Editor ?? "").ToLower(),"", sb, 1000, Application.StartupPath + "\\config.ini");
             return sb.ToString();
         }
 
@@ -92,7 +92,7 @@ namespace Telescape
             }
             catch (Exception ex)
             {
-                string msg = "错误：" + ex.GetType().ToString() + "\n" + ex.StackTrace + "\n\n" + ex.Message.ToString();
+                string msg = "错误：" + ex.GetType().ToString() + "\n" + ex.StackTrace + "\n\n" + ex.Message;
                 MessageBox.Show(msg);
                 return msg;
             }
@@ -112,12 +112,11 @@ namespace Telescape
                 {
                     buffer[i] = (byte)stm.ReadByte();
                 }
-                string data = Encoding.UTF8.GetString(buffer);
-                return data;
+                return Encoding.UTF8.GetString(buffer);
             }
             catch(Exception ex)
             {
-                string msg = "错误：" + ex.GetType().ToString() + "\n" + ex.StackTrace + "\n\n" + ex.Message.ToString();
+                string msg = "错误：" + ex.GetType().ToString() + "\n" + ex.StackTrace + "\n\n" + ex.Message;
                 MessageBox.Show(msg);
                 return null;
             }
